@@ -89,8 +89,8 @@ namespace CSTunnel
             int i = 0;
             int iCOunt = 0;
             string szExcecutablePath = System.Reflection.Assembly.GetExecutingAssembly().Location;
-            // Remove keeps the trailing backslash, leaving the executable's folder.
-            int iLastIndex = szExcecutablePath.LastIndexOf("\\");
+            // Remove keeps the trailing separator, leaving the executable's folder.
+            int iLastIndex = szExcecutablePath.LastIndexOf(Path.DirectorySeparatorChar);
             szExcecutablePath = szExcecutablePath.Remove(iLastIndex + 1);
             bool bHaveReportKing = false;
             //查找对应目录下是否存在报表王exe
