@@ -13,6 +13,7 @@ namespace CSTunnel
         private static bool ReadStringFromFile(System.IO.FileStream fs, ref string szOutput)
         {
             szOutput = "";
+            List<byte> abOutput = new List<byte>();
 
             // Returns false only at end of file, which ends the list. A final zero adds no empty
             // entry, but two adjacent zeros yield an empty string.
@@ -28,20 +29,20 @@ namespace CSTunnel
                     break;
                 }
 
-                // Each byte becomes one char with no text decoding, so a character stored as
-                // several bytes is read as several chars.
-                char ch = (char)fs.ReadByte();
-                if (ch == '\0')
+                // The entry's bytes are collected and decoded as UTF-8 at its end.
+                int iByte = fs.ReadByte();
+                if (iByte == 0)
                 {
                     break;
                 }
 
-                szOutput += ch;
+                abOutput.Add((byte)iByte);
             }
+            szOutput = System.Text.Encoding.UTF8.GetString(abOutput.ToArray());
 
             return true;
         }
-        private static bool ReadText(string szFilename, ref StringCollection SearchTexts, ref StringCollection ReplaceTexts)
+        internal static bool ReadText(string szFilename, ref StringCollection SearchTexts, ref StringCollection ReplaceTexts)
         {
             bool bFlag = true;
             string szSearchtext = "";
@@ -86,8 +87,6 @@ namespace CSTunnel
             string szTexFilename;
             StringCollection aszSearchTexts = new StringCollection();
             StringCollection aszReplaceTexts = new StringCollection();
-            int i = 0;
-            int iCOunt = 0;
             string szExcecutablePath = System.Reflection.Assembly.GetExecutingAssembly().Location;
             // Remove keeps the trailing separator, leaving the executable's folder.
             int iLastIndex = szExcecutablePath.LastIndexOf(Path.DirectorySeparatorChar);
@@ -144,11 +143,24 @@ namespace CSTunnel
                 return -1;
             }
 
-            Aspose.Words.Document Doc;
             try
             {
                 Aspose.Words.License License = new Aspose.Words.License();
                 License.SetLicense("Aspose.Words.lic");
+            }
+            catch
+            {
+                return -1;
+            }
+            return ReplaceTexts(szInputFilename, szOutputFilename, aszSearchTexts, aszReplaceTexts);
+        }
+        internal static int ReplaceTexts(string szInputFilename, string szOutputFilename, StringCollection aszSearchTexts, StringCollection aszReplaceTexts)
+        {
+            int i = 0;
+            int iCOunt = 0;
+            Aspose.Words.Document Doc;
+            try
+            {
                 Doc = new Aspose.Words.Document(szInputFilename);
             }
             catch
