@@ -64,7 +64,8 @@ namespace Aspose.Words
             int iCount = 0;
             foreach (Paragraph Para in m_Body.Descendants<Paragraph>())
             {
-                Text[] aTexts = Para.Descendants<Text>().ToArray();
+                // A text box's paragraphs inside this one are searched on their own.
+                Text[] aTexts = Para.Descendants<Text>().Where(T => T.Ancestors<Paragraph>().First() == Para).ToArray();
                 MatchCollection aMatches = Pattern.Matches(string.Concat(aTexts.Select(T => T.Text)));
                 if (aMatches.Count == 0)
                 {
