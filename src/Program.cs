@@ -69,7 +69,9 @@ namespace CSTunnel
                     bFlag = ReadStringFromFile(fs2, ref szReplacetext);
                     if (!bFlag)
                     {
-                        break;
+                        // A search text with no replacement after it fails the run.
+                        fs2.Close();
+                        return false;
                     }
                     ReplaceTexts.Add(szReplacetext);
                 }
@@ -170,14 +172,14 @@ namespace CSTunnel
 
             for (i = 0; i < aszSearchTexts.Count; i++)
             {
-                string szNewContent = "";
+                string szNewContent = aszSearchTexts[i];
                 if (bDoReplace)
                 {
                     szNewContent = aszReplaceTexts[i];
                 }
 
-                // The arguments ignore case and allow partial-word matches. Count mode still
-                // replaces with an empty string, but only in memory because nothing is saved.
+                // The arguments ignore case and allow partial-word matches. Count mode puts the
+                // search text back for each match, so, case aside, the next texts count the same document.
                 iCOunt += Doc.Range.Replace(aszSearchTexts[i], szNewContent, false, false);
             }
             if (true == bDoReplace)

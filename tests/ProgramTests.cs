@@ -59,11 +59,11 @@ namespace CSTunnel.Tests
         }
 
         [Fact]
-        public void CountIgnoresCaseMatchesInsideWordsAndWritesNothing()
+        public void CountIgnoresCaseMatchesInsideWordsCountsOverlapsAndWritesNothing()
         {
             string szOut = Path.Combine(m_szFolder, "out.docx");
 
-            Assert.Equal(3, Run(false, MakeDocx("The Cat and the category", "A mat"), szOut, "cat", "mat"));
+            Assert.Equal(4, Run(false, MakeDocx("The Cat and the category", "A mat"), szOut, "cat", "category", "mat"));
             Assert.False(File.Exists(szOut));
         }
 
@@ -80,11 +80,13 @@ namespace CSTunnel.Tests
         }
 
         [Fact]
-        public void MissingTextsOrNoWordDocumentFails()
+        public void MissingOrUnpairedTextsOrNoWordDocumentFails()
         {
             StringCollection aszTexts = new StringCollection();
 
             Assert.False(Program.ReadText(Path.Combine(m_szFolder, "none.txt"), ref aszTexts, ref aszTexts));
+            Program.bDoReplace = true;
+            Assert.False(Program.ReadText(MakeTexts("cat", "dog", "mat"), ref aszTexts, ref aszTexts));
             Assert.Equal(-1, Program.ReplaceTexts(MakeTexts("not a document"), Path.Combine(m_szFolder, "out.docx"), aszTexts, aszTexts));
         }
     }
