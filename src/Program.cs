@@ -159,7 +159,7 @@ namespace CSTunnel
         internal static int ReplaceTexts(string szInputFilename, string szOutputFilename, StringCollection aszSearchTexts, StringCollection aszReplaceTexts)
         {
             int i = 0;
-            int iCOunt = 0;
+            int iCount = 0;
             Aspose.Words.Document Doc;
             try
             {
@@ -180,7 +180,7 @@ namespace CSTunnel
 
                 // The arguments ignore case and allow partial-word matches. Count mode puts the
                 // search text back for each match, so, case aside, the next texts count the same document.
-                iCOunt += Doc.Range.Replace(aszSearchTexts[i], szNewContent, false, false);
+                iCount += Doc.Range.Replace(aszSearchTexts[i], szNewContent, false, false);
             }
             if (true == bDoReplace)
             {
@@ -194,7 +194,7 @@ namespace CSTunnel
                 }
             }
             // Zero or more is the match total. Any failure above returns -1.
-            return iCOunt;
+            return iCount;
         }
     }
 }
